@@ -15,7 +15,7 @@ namespace CXCapture
 
     // Takes in the raw command line args and a list of valid ops to parse
     // into the option dictionary keyed by valid op
-    public Boolean ParseOpts(List<String> op, String[] validops)
+    public Boolean ParseOpts(List<String> op, params String[] validops)
     {
         Boolean found;
 			opts.Clear();
