@@ -15,6 +15,11 @@ namespace CXCapture.Tests
         private static string Program = Path.Combine(AppContext.BaseDirectory, "cxcapture.dll");
 
         /// <summary>
+        /// The info sections that Device writes, in the order Info prints them.
+        /// </summary>
+        public static readonly string[] Sections = { "DeviceInfo", "ManufactureInfo", "SensorInformation", "DeviceStatus", "DeviceConfiguration", "Calibration" };
+
+        /// <summary>
         /// A device file with every section, less the one named by without.
         /// </summary>
         public static string Device(string serial, string iface = "usb", string password = "user",
@@ -23,7 +28,7 @@ namespace CXCapture.Tests
             StringBuilder sb = new StringBuilder();
             sb.AppendFormat("[Device]\nInterface={0}\nModel=CX1\nSerialNumber={1}\nName=Unit {1}\nPassword={2}\n",
                             iface, serial, password);
-            foreach (string section in new[] { "DeviceInfo", "ManufactureInfo", "SensorInformation", "DeviceStatus", "DeviceConfiguration", "Calibration" })
+            foreach (string section in Sections)
             {
                 if (section != without)
                     sb.AppendFormat("[{0}]\n{0} of {1}=1\n", section, serial);

@@ -44,8 +44,7 @@ namespace CXCapture.Tests
             Assert.Contains("SerialNumber=1003", output);
             Assert.DoesNotContain("Password", output);
             Assert.DoesNotContain("FAIL", output);
-            string[] sections = { "DeviceInfo", "ManufactureInfo", "SensorInformation", "DeviceStatus", "DeviceConfiguration", "Calibration" };
-            int[] at = sections.Select(s => output.IndexOf(s + " of 1003=1")).ToArray();
+            int[] at = Cli.Sections.Select(s => output.IndexOf(s + " of 1003=1")).ToArray();
             Assert.DoesNotContain(-1, at);
             Assert.Equal(at.OrderBy(i => i), at);
         }
