@@ -294,6 +294,10 @@ namespace CXCapture
                     default:
                         Console.WriteLine("Unknown process option");
                         ShowUsage();
+                        csv.CloseFile();
+                        csv_accel.CloseFile();
+                        csv_tilt.CloseFile();
+                        csv_temp.CloseFile();
                         return;
 
                     case "cpp":
@@ -472,6 +476,10 @@ namespace CXCapture
                 // the early returns for a failed login or a failed stream start, and exceptions.
                 cx.Disconnect();
                 Console.CursorVisible = true;
+                csv.CloseFile();
+                csv_accel.CloseFile();
+                csv_tilt.CloseFile();
+                csv_temp.CloseFile();
             }
         }
 
