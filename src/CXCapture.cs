@@ -166,10 +166,10 @@ namespace CXCapture
 
             // The flag is true when the user asked to suppress the column header. Further down,
             // the header is written only when this is false.
-            bool save_header  = cmds.OptExists("noheader");
+            bool noheader     = cmds.OptExists("noheader");
             // The flag is true when noinfo was given. Device information goes into the files only
             // when it is false.
-            bool save_info    = cmds.OptExists("noinfo");
+            bool noinfo       = cmds.OptExists("noinfo");
             bool save_accel   = true;
             bool save_tilt    = true;
             bool save_temp    = true;
@@ -361,7 +361,7 @@ namespace CXCapture
                 }
 
                 // Save device information into the file before the header if desired.
-                if (save_info == false)
+                if (noinfo == false)
                 {
                     // Device information has to be written before the header so that it sits above
                     // the column names at the top of each file. Writers without an open file
@@ -372,7 +372,7 @@ namespace CXCapture
                     csv_temp.AddInfo(devs[0]);
                 }
 
-                if (save_header == false)
+                if (noheader == false)
                 {
                     csv.AddHeader();
                     csv_accel.AddHeader();
